@@ -120,7 +120,7 @@ namespace FendaVia.Em2s.Diagnostics {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to An exception occurred while flushing the log entries to the &apos;{0}&apos; (RepositorySchemaName) schema of the &apos;{1}&apos; database using the connection string &apos;{2}&apos; (DatabaseName and ConnectionString, respectively). HRESULT: {3}..
+        ///   Looks up a localized string similar to An exception occurred in the &apos;{0}&apos; process while flushing the log entries to the database. {1}.
         /// </summary>
         internal static string SqlDatabaseLogProviderFlushError {
             get {
