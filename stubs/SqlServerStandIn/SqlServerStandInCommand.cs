@@ -74,7 +74,7 @@ public sealed class SqlServerStandInCommand : DbCommand
     /// </summary>
     /// <param name="sql">The T-SQL.</param>
     /// <returns>The SQL for SQLite.</returns>
-    internal static string Rewrite(string sql)
+    private static string Rewrite(string sql)
     {
         const RegexOptions Options = RegexOptions.IgnoreCase | RegexOptions.CultureInvariant;
 
