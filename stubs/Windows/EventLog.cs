@@ -12,18 +12,12 @@ public enum EventLogEntryType
 {
     /// <summary>An error.</summary>
     Error = 1,
-
-    /// <summary>A warning.</summary>
-    Warning = 2,
-
-    /// <summary>Information.</summary>
-    Information = 4,
 }
 
 /// <summary>
 /// Writes entries of a source to a log, here as lines on standard error.
 /// </summary>
-public sealed class EventLog : IDisposable
+public sealed class EventLog
 {
     private static readonly HashSet<string> Sources = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
@@ -74,13 +68,6 @@ public sealed class EventLog : IDisposable
     public void WriteEntry(string message, EventLogEntryType type)
     {
         Write(this.logName, this.source, message, type);
-    }
-
-    /// <summary>
-    /// Releases nothing; the stand-in holds no handle.
-    /// </summary>
-    public void Dispose()
-    {
     }
 
     private static void Write(string log, string source, string message, EventLogEntryType type)

@@ -24,12 +24,6 @@ public enum PerformanceCounterType
 /// </summary>
 public enum PerformanceCounterCategoryType
 {
-    /// <summary>Unknown.</summary>
-    Unknown = -1,
-
-    /// <summary>One instance.</summary>
-    SingleInstance = 0,
-
     /// <summary>Several instances.</summary>
     MultiInstance = 1,
 }

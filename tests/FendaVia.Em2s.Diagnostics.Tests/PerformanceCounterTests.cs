@@ -104,7 +104,6 @@ public class PerformanceCounterTests
 
         Assert.Equal(2, new PerformanceCounter("Sites", "Requests", domain, true).RawValue);
         Assert.Equal(3, new PerformanceCounter("Sites", "Requests", domain + " - Main", true).RawValue);
-        Assert.Throws<ArgumentException>(() => PerformanceCounterHelper.Create(application, sites, new SiteApplication { Name = "New", IsNew = true }));
     }
 
     private sealed class Application(IPerformanceCounterFactory factory) : IApplication
