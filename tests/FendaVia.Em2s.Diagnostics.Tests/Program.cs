@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Security.Principal;
 using System.Threading;
@@ -38,8 +39,8 @@ public static class Program
     /// </summary>
     public static string RunConfigured(string logManager, string connectionStrings = "", int waitMilliseconds = 0)
     {
-        string config = System.IO.Path.Combine(System.IO.Directory.CreateTempSubdirectory("em2s").FullName, "app.config");
-        System.IO.File.WriteAllText(config, $"""
+        string config = Path.Combine(Directory.CreateTempSubdirectory("em2s").FullName, "app.config");
+        File.WriteAllText(config, $"""
             <configuration>
               <configSections>
                 <section name="fendaVia.em2s.diagnostics" type="FendaVia.Em2s.Diagnostics.DiagnosticsSection, FendaVia.Em2s.Diagnostics" />
@@ -49,7 +50,7 @@ public static class Program
             </configuration>
             """);
 
-        var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
+        var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true };
         foreach (string argument in new[] { "exec", typeof(Program).Assembly.Location, config, waitMilliseconds.ToString() })
         {
             start.ArgumentList.Add(argument);
