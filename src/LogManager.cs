@@ -117,9 +117,9 @@ namespace FendaVia.Em2s.Diagnostics {
             ValidationHelper.IsDefined(type, nameof(type));
             ValidationHelper.IsNotNullOrWhiteSpace(message, nameof(message));
 
-            // This line assumes Thread.CurrentPrincipal and its Identity are both set. The trace
-            // listener checks for null instead, so this overload needs a principal to be in place.
-            var user = Thread.CurrentPrincipal.Identity.Name;
+            // The current thread principal is null by default, and then the user is empty, as in
+            // the trace listener.
+            var user = Thread.CurrentPrincipal?.Identity?.Name ?? String.Empty;
 
             Log(new LogEntry(dateTime, application, source, type, message, user));
         }
@@ -150,10 +150,11 @@ namespace FendaVia.Em2s.Diagnostics {
             // event is raised.
             provider.Log(new LogEntry[] { entry });
 
-            // The event field is read twice, so a handler removed between the check and the call
-            // can cause a null call when other threads unsubscribe.
-            if (NewLogEntry != null) {
-                NewLogEntry(this, new LogEntryEventArgs(entry));
+            // The event field is read once, so a handler removed by another thread cannot cause a
+            // null call.
+            var handler = NewLogEntry;
+            if (handler != null) {
+                handler(this, new LogEntryEventArgs(entry));
             }
         }
 
@@ -167,9 +168,10 @@ namespace FendaVia.Em2s.Diagnostics {
             ValidationHelper.AllItemsAreNotNull(entries, nameof(entries));
             provider.Log(entries);
 
-            if (NewLogEntry != null) {
+            var handler = NewLogEntry;
+            if (handler != null) {
                 foreach (var entry in entries) {
-                    NewLogEntry(this, new LogEntryEventArgs(entry));
+                    handler(this, new LogEntryEventArgs(entry));
                 }
             }
         }

@@ -30,6 +30,16 @@ public class LogManagerTests
     }
 
     [Fact]
+    public void Log_WithoutAPrincipal_StoresTheEntryWithNoUser()
+    {
+        Thread.CurrentPrincipal = null;
+
+        LogManager.Current.Log(DateTime.UtcNow, "NoPrincipalApp", "Tests", TraceEventType.Information, "Anonymous.");
+
+        Assert.Equal("", Assert.Single(this.provider.Entries, e => e.Application == "NoPrincipalApp").User);
+    }
+
+    [Fact]
     public void Log_RefusesALocalTimeABlankApplicationAndAnUndefinedType()
     {
         Thread.CurrentPrincipal = new GenericPrincipal(new GenericIdentity("alice"), null);
