@@ -61,12 +61,12 @@ internal sealed class SqlLogEntryMapper
         ValidationHelper.IsTrue<InvalidOperationException>(reader.HasRows, "HasRows");
 
         return new LogEntry(
-            DateTime.SpecifyKind(reader.GetDateTime((int)SelectQueryColumns.DateTimeIndex), DateTimeKind.Utc),
-            reader.GetString((int)SelectQueryColumns.ApplicationIndex),
-            reader.GetString((int)SelectQueryColumns.SourceIndex),
-            ByteToEventType(reader.GetByte((int)SelectQueryColumns.TypeIndex)),
-            reader.GetString((int)SelectQueryColumns.MessageIndex),
-            reader.GetString((int)SelectQueryColumns.UserIndex));
+            DateTime.SpecifyKind(reader.GetDateTime(SelectQueryColumns.DateTimeIndex), DateTimeKind.Utc),
+            reader.GetString(SelectQueryColumns.ApplicationIndex),
+            reader.GetString(SelectQueryColumns.SourceIndex),
+            ByteToEventType(reader.GetByte(SelectQueryColumns.TypeIndex)),
+            reader.GetString(SelectQueryColumns.MessageIndex),
+            reader.GetString(SelectQueryColumns.UserIndex));
     }
 
     /// <summary>
